@@ -28,6 +28,8 @@ namespace VelvaTec
         public Cache()
         {
             _cache = Application.Context.GetSharedPreferences("VelvaTec_Cache", FileCreationMode.Private);
+            // A session kept from an earlier run goes on with its stored token.
+            WebApi.Instance.UpdateHttpClient(AuthToken);
         }
 
         public AuthorizationToken AuthToken

@@ -40,10 +40,13 @@ namespace VelvaTec.Droid
 
         public void Error(string message, string tag = null)
         {
-            // This overload already writes to the device log, so the next line logs the same
-            // message to the device log a second time.
-            Error(message, null, tag);
+            var log = new LogEventInfo(LogLevel.Error, _logger.Name, message);
+
             Log.Error(tag, message);
+
+            SetStackTrace(log);
+
+            _logger.Log(log);
         }
 
         public void Error(string message, Exception ex, string tag = null)
@@ -81,8 +84,7 @@ namespace VelvaTec.Droid
 
             SetStackTrace(log);
 
-            // The event built above is not passed on, so its Method property never reaches NLog.
-            _logger.Info(ex, message);
+            _logger.Log(log);
         }
 
         public void Trace(string message, string tag = null)
@@ -105,7 +107,7 @@ namespace VelvaTec.Droid
 
             SetStackTrace(log);
 
-            _logger.Info(ex, message);
+            _logger.Log(log);
         }
 
         private void SetStackTrace(LogEventInfo log)

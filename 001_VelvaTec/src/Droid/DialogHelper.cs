@@ -14,7 +14,7 @@ namespace VelvaTec.Droid
         /// <summary>
         /// The dialog is already showing when it is returned, so the caller must dismiss it.
         /// </summary>
-        public static ProgressDialog ProgressDialog(this Context context, string title, string message, ProgressDialogStyle style = ProgressDialogStyle.Spinner, bool cancelable = false)
+        public static ProgressDialog ProgressDialog(this Context context, string title = null, string message = null, ProgressDialogStyle style = ProgressDialogStyle.Spinner, bool cancelable = false)
         {
             var progressDialog = new ProgressDialog(context);
             progressDialog.SetCancelable(cancelable);

@@ -8,6 +8,6 @@ namespace VelvaTec.Mobile.Shared.Services
         /// <summary>
         /// Callers pass the API key on each call; the result is a Google geocoding address.
         /// </summary>
-        Task<GoogleGeocodingResponse.Address> ReverseGeocodeAsync(string apiKey, double latitude, double longitude);
+        Task<VelvaTec.Domain.Models.GoogleGeocodingResponse.Address> ReverseGeocodeAsync(string apiKey, double latitude, double longitude);
     }
 }

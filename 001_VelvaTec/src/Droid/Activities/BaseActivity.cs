@@ -25,7 +25,6 @@ using VelvaTec.Mobile.Shared.Services;
 using MediaStore = Android.Provider.MediaStore;
 
 using File = Java.IO.File;
-using IParcelable = Android.OS.IParcelable;
 using Permission = Android.Content.PM.Permission;
 using Uri = Android.Net.Uri;
 using AlertDialog = Android.Support.V7.App.AlertDialog;
@@ -190,8 +189,8 @@ namespace VelvaTec.Droid.Activities
             SupportFragmentManager.PopBackStack(null, (int)PopBackStackFlags.Inclusive);
             Title = "Home";
 
-            // Agents see the broker fragment and clients the agent fragment; the client branch
-            // passes the cached Agent.
+            // Agents see the broker fragment and clients the agent fragment with the client's own
+            // agent.
             if (Cache.Instance.Agent != null)
             {
                 SupportFragmentManager.BeginTransaction()
@@ -202,7 +201,7 @@ namespace VelvaTec.Droid.Activities
             else if (Cache.Instance.Client != null)
             {
                 SupportFragmentManager.BeginTransaction()
-                    .Replace(Resource.Id.fragment_container, AgentFragment.NewInstance(Cache.Instance.Agent), "Home")
+                    .Replace(Resource.Id.fragment_container, AgentFragment.NewInstance(Cache.Instance.Client.Agent), "Home")
                     .SetTransition(FragmentTransaction.TransitFragmentOpen)
                     .Commit();
             }

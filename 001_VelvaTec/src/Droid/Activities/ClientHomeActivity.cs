@@ -16,9 +16,7 @@ using Android.Views;
 using Android.Widget;
 using VelvaTec.Domain.DTOs;
 using VelvaTec.Domain.Models;
-using VelvaTec.Droid.Custom;
 using VelvaTec.Droid.Fragments;
-using VelvaTec.Mobile.Shared.Factories;
 using VelvaTec.Mobile.Shared.Services;
 using System;
 using System.Collections.Generic;
@@ -49,7 +47,7 @@ namespace VelvaTec.Droid.Activities
         {
             get
             {
-                return Resource.Layout.activity_client_home;
+                return Resource.Layout.activity_home_client;
             }
         }
 
@@ -67,7 +65,7 @@ namespace VelvaTec.Droid.Activities
         {
 
 
-            NavigationView navigationView = FindViewById<NavigationView>(Resource.Id.nav_view_client);
+            NavigationView navigationView = FindViewById<NavigationView>(Resource.Id.nav_view);
             navigationView.SetNavigationItemSelectedListener(this);
             navigationView.GetHeaderView(0).SetBackgroundColor(Color.Blue);
             // Cache.Instance.Client must already be filled in before this activity starts, or this
@@ -98,7 +96,7 @@ namespace VelvaTec.Droid.Activities
 
             drawer.CloseDrawer(GravityCompat.Start);
 
-            if (id == Resource.Id.nav_client_home)
+            if (id == Resource.Id.nav_home)
             {
                 Home();
             }
@@ -107,22 +105,32 @@ namespace VelvaTec.Droid.Activities
                 Title = "Contacts";
                 // Each screen is replaced into the same frame container and added to the back
                 // stack under its own tag, so Back returns to the last screen.
-                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_container, ContactsFragment.NewInstance(this), "Contacts").SetTransition((int)FragmentTransit.FragmentOpen).AddToBackStack("Contacts").Commit();
+                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.fragment_container, ContactsFragment.NewInstance(this), "Contacts").SetTransition((int)FragmentTransit.FragmentOpen).AddToBackStack("Contacts").Commit();
             }
             else if (id == Resource.Id.nav_client_cases)
             {
                 Title = "Broker Info";
-                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_container, BrokerInfoFragment.NewInstance(), "BrokerInfo").SetTransition((int)FragmentTransit.FragmentOpen).AddToBackStack("BrokerInfo").Commit();
+                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.fragment_container, BrokerFragment.NewInstance(Cache.Instance.Broker), "BrokerInfo").SetTransition((int)FragmentTransit.FragmentOpen).AddToBackStack("BrokerInfo").Commit();
+            }
+            else if (id == Resource.Id.nav_client_checkIn)
+            {
+                DialogHelper.AlertDialog(this, "Check In", "Do you want to check in?", null, "Yes", async () => { await CheckInAsync(); }, "No");
+                return false;
+            }
+            else if (id == Resource.Id.nav_client_checkOut)
+            {
+                DialogHelper.AlertDialog(this, "Check Out", "Do you want to check out?", null, "Yes", async () => { await CheckOutAsync(); }, "No");
+                return false;
             }
             else if (id == Resource.Id.nav_client_profile)
             {
                 Title = "Profile";
-                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_container, ClientProfileFragment.NewInstance(), "Profile").SetTransition((int)FragmentTransit.FragmentOpen).AddToBackStack("Profile").Commit();
+                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.fragment_container, ClientProfileFragment.NewInstance(), "Profile").SetTransition((int)FragmentTransit.FragmentOpen).AddToBackStack("Profile").Commit();
             }
             else if (id == Resource.Id.nav_client_help)
             {
                 Title = "Help";
-                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_container, HelpFragment.NewInstance(), "Help").SetTransition((int)FragmentTransit.FragmentOpen).AddToBackStack("Help").Commit();
+                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.fragment_container, HelpFragment.NewInstance(), "Help").SetTransition((int)FragmentTransit.FragmentOpen).AddToBackStack("Help").Commit();
             }
             else if (id == Resource.Id.nav_client_logout)
             {
@@ -181,7 +189,7 @@ namespace VelvaTec.Droid.Activities
                     Android.Net.Uri contentUri;
                     if (int.Parse(Build.VERSION.Sdk) >= 24)
                     {
-                        contentUri = FileProvider.GetUriForFile(ApplicationContext, this.GetString(Resource.String.file_provides_authorities), App._file);
+                        contentUri = FileProvider.GetUriForFile(ApplicationContext, this.GetString(Resource.String.package_name), App._file);
                     }
                     else
                     {
@@ -253,7 +261,7 @@ namespace VelvaTec.Droid.Activities
                                     // Runs on a pool thread and blocks on .Result, so any failure,
                                     // including a null CurrentLocation read at this point, returns
                                     // null and ends in the "Undefined Address" toast.
-                                    return service.ReverseGeocodeAsync(this.GetString(Resource.String.google_api_key), CurrentLocation.Latitude, CurrentLocation.Longitude).Result;
+                                    return service.ReverseGeocodeAsync(this.GetString(Resource.String.Google_API_Key), CurrentLocation.Latitude, CurrentLocation.Longitude).Result;
                                 }
                                 catch (Exception)
                                 {
@@ -279,7 +287,7 @@ namespace VelvaTec.Droid.Activities
                                 string location = address.FormattedAddress;
                                 List<EmergencyContactDTO> emergencyContactDTOs = Cache.Instance.Contacts;
                                 string body = "HELP!!! I am in danger. Please call 911 with my location - " + location + ". " +
-                                    Cache.Instance.Agent.FirstName + " " + Cache.Instance.Agent.LastName;
+                                    Cache.Instance.Client.FirstName + " " + Cache.Instance.Client.LastName;
                                 string temp = "";
                                 // Builds a semicolon-separated recipient list, e.g. two numbers
                                 // 5551234 and 5556789 give "5551234;5556789;".
@@ -304,7 +312,7 @@ namespace VelvaTec.Droid.Activities
                                 // The photo is always shared through the FileProvider, even below
                                 // API 24, unlike the scan intent above, so the provider authority
                                 // string must match the manifest on every version.
-                                smsIntent.PutExtra(Intent.ExtraStream, FileProvider.GetUriForFile(ApplicationContext, this.GetString(Resource.String.file_provides_authorities), App._file));
+                                smsIntent.PutExtra(Intent.ExtraStream, FileProvider.GetUriForFile(ApplicationContext, this.GetString(Resource.String.package_name), App._file));
 
                                 try
                                 {
@@ -453,13 +461,13 @@ namespace VelvaTec.Droid.Activities
                 if (location != null)
                 {
                     ProgressDialog progress = DialogHelper.ProgressDialog(this, message: "Checking in...");
-                    Address address = await _geocodingService.ReverseGeocodeAsync(this.GetString(Resource.String.google_api_key),
+                    Address address = await _geocodingService.ReverseGeocodeAsync(this.GetString(Resource.String.Google_API_Key),
                         location.Latitude, location.Longitude);
 
 
                     CheckInModel checkInModel = new CheckInModel()
                     {
-                        AgentId = Cache.Instance.Agent.Id,
+                        ClientId = Cache.Instance.Client.Id,
                         Latitude = (decimal)location.Latitude,
                         Longtiude = (decimal)location.Longitude
                     };
@@ -487,9 +495,9 @@ namespace VelvaTec.Droid.Activities
                             Toast.MakeText(this, response.UserMessage, ToastLength.Long).Show();
                             // A check-in that succeeds swaps the menu over to check-out; on error
                             // the menu stays as it was.
-                            FindViewById<FloatingActionButton>(Resource.Id.fab_client_checkOut).Show();
-                            FindViewById<NavigationView>(Resource.Id.nav_view_client).Menu.FindItem(Resource.Id.nav_client_checkOut).SetVisible(true);
-                            FindViewById<NavigationView>(Resource.Id.nav_view_client).Menu.FindItem(Resource.Id.nav_client_checkIn).SetVisible(false);
+                            FindViewById<FloatingActionButton>(Resource.Id.fab).Show();
+                            FindViewById<NavigationView>(Resource.Id.nav_view).Menu.FindItem(Resource.Id.nav_client_checkOut).SetVisible(true);
+                            FindViewById<NavigationView>(Resource.Id.nav_view).Menu.FindItem(Resource.Id.nav_client_checkIn).SetVisible(false);
                         }
                     }
                     else
@@ -515,9 +523,9 @@ namespace VelvaTec.Droid.Activities
         {
             // Check-out only changes the UI and calls no service, so it always reports success.
             var progress = DialogHelper.ProgressDialog(this, message: "Checking out...");
-            FindViewById<FloatingActionButton>(Resource.Id.fab_client_checkOut).Hide();
-            FindViewById<NavigationView>(Resource.Id.nav_view_client).Menu.FindItem(Resource.Id.nav_client_checkOut).SetVisible(false);
-            FindViewById<NavigationView>(Resource.Id.nav_view_client).Menu.FindItem(Resource.Id.nav_client_checkIn).SetVisible(true);
+            FindViewById<FloatingActionButton>(Resource.Id.fab).Hide();
+            FindViewById<NavigationView>(Resource.Id.nav_view).Menu.FindItem(Resource.Id.nav_client_checkOut).SetVisible(false);
+            FindViewById<NavigationView>(Resource.Id.nav_view).Menu.FindItem(Resource.Id.nav_client_checkIn).SetVisible(true);
             progress.Dismiss();
 
             Toast.MakeText(this, "Checked out Successfully", ToastLength.Long).Show();

@@ -4,7 +4,7 @@ using Android.Content;
 using Android.OS;
 using Android.Support.Design.Widget;
 using Android.Widget;
-using VelvaTec.Domain.Requests;
+using VelvaTec.Domain.Models;
 using VelvaTec.Mobile.Shared.Services;
 
 namespace VelvaTec.Droid.Activities
@@ -35,7 +35,7 @@ namespace VelvaTec.Droid.Activities
             loginButton.Click += async (sender, args) =>
             {
                 var progress = DialogHelper.ProgressDialog(this, null, "Logging in...");
-                var loginResponse = await _authService.LoginAsync(new LoginRequest()
+                var loginResponse = await _authService.LoginAsync(new LoginModel()
                 {
                     Username = usernameLayout.EditText.Text,
                     Password = passwordLayout.EditText.Text
