@@ -6,6 +6,17 @@ namespace VelvaTec.Tests
 {
     public class HomeTests : PhoneTest
     {
+        /// <summary>
+        /// Checked in, the emergency button shows and the drawer offers check-out in place of check-in.
+        /// </summary>
+        private static void AssertCheckedIn(bool checkedIn, string checkInItem, string checkOutItem)
+        {
+            var screen = Phone.Screen();
+            Assert.Equal(checkedIn, screen.Contains("fab:"));
+            Assert.Equal(checkedIn, screen.Contains(checkOutItem));
+            Assert.Equal(!checkedIn, screen.Contains(checkInItem));
+        }
+
         [Fact]
         public void Agent_checks_in_at_a_known_place_and_out_again()
         {
@@ -13,16 +24,10 @@ namespace VelvaTec.Tests
             var output = CheckIn("nav_check_in_agent");
             Assert.Contains("* dialog: Check In - Do you want to check in? [Yes] [No]", output);
             Assert.Contains("* toast: Checked in at 100 Maple Ave, Springfield", output);
-            var screen = Phone.Screen();
-            Assert.Contains("fab:", screen);
-            Assert.Contains("nav_check_out_agent", screen);
-            Assert.DoesNotContain("nav_check_in_agent", screen);
+            AssertCheckedIn(true, "nav_check_in_agent", "nav_check_out_agent");
 
             Assert.Contains("* toast: Checked out Successfully", Run("menu nav_check_out_agent", "press Yes"));
-            screen = Phone.Screen();
-            Assert.DoesNotContain("fab:", screen);
-            Assert.Contains("nav_check_in_agent", screen);
-            Assert.DoesNotContain("nav_check_out_agent", screen);
+            AssertCheckedIn(false, "nav_check_in_agent", "nav_check_out_agent");
         }
 
         [Fact]
@@ -30,7 +35,7 @@ namespace VelvaTec.Tests
         {
             SignIn("dana.reyes", "velva123");
             Assert.Contains("* toast: Location unavailable for address", CheckIn("nav_check_in_agent", "39.0", "-89.0"));
-            Assert.DoesNotContain("fab:", Phone.Screen());
+            AssertCheckedIn(false, "nav_check_in_agent", "nav_check_out_agent");
         }
 
         [Fact]
@@ -40,15 +45,10 @@ namespace VelvaTec.Tests
             Assert.Contains("* toast: Location unavailable\n", Run("gps off", "menu nav_client_checkIn", "press Yes"));
 
             Assert.Contains("* toast: Checked in at 250 Oak St, Springfield", CheckIn("nav_client_checkIn", "39.801", "-89.65"));
-            var screen = Phone.Screen();
-            Assert.Contains("fab:", screen);
-            Assert.Contains("nav_client_checkOut", screen);
-            Assert.DoesNotContain("nav_client_checkIn", screen);
+            AssertCheckedIn(true, "nav_client_checkIn", "nav_client_checkOut");
 
             Assert.Contains("* toast: Checked out Successfully", Run("menu nav_client_checkOut", "press Yes"));
-            screen = Phone.Screen();
-            Assert.DoesNotContain("fab:", screen);
-            Assert.Contains("nav_client_checkIn", screen);
+            AssertCheckedIn(false, "nav_client_checkIn", "nav_client_checkOut");
         }
 
         [Fact]
