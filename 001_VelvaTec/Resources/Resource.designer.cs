@@ -72,12 +72,11 @@ namespace VelvaTec.Droid
 
         public partial class String
         {
-            public const int app_name = 0x7f100001;
-            public const int drawer_close = 0x7f100002;
-            public const int drawer_open = 0x7f100003;
-            public const int Google_API_Key = 0x7f100004;
-            public const int help_text = 0x7f100005;
-            public const int package_name = 0x7f100006;
+            public const int drawer_close = 0x7f100001;
+            public const int drawer_open = 0x7f100002;
+            public const int Google_API_Key = 0x7f100003;
+            public const int help_text = 0x7f100004;
+            public const int package_name = 0x7f100005;
         }
     }
 }
