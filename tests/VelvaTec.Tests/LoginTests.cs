@@ -64,16 +64,7 @@ namespace VelvaTec.Tests
 
             Assert.Contains("tilUsername: nobody  (error: Username doesn't exist)", Run("type tilUsername nobody", "tap btnLogin"));
 
-            var api = Environment.GetEnvironmentVariable("VELVATEC_API_URL");
-            Environment.SetEnvironmentVariable("VELVATEC_API_URL", "http://127.0.0.1:1/api/");
-            try
-            {
-                Assert.Contains("* toast: Unable to reach the server", Run("tap btnLogin"));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("VELVATEC_API_URL", api);
-            }
+            Assert.Contains("* toast: Unable to reach the server", RunWithSetting("VELVATEC_API_URL", "http://127.0.0.1:1/api/", "tap btnLogin"));
             Assert.IsType<LoginActivity>(Phone.TopActivity);
         }
     }

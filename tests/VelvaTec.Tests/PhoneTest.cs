@@ -31,6 +31,24 @@ namespace VelvaTec.Tests
         }
 
         /// <summary>
+        /// Runs the commands with one of the app's settings (an environment variable) set to value,
+        /// then sets it back; returns all that they printed.
+        /// </summary>
+        protected static string RunWithSetting(string name, string value, params string[] commands)
+        {
+            var kept = Environment.GetEnvironmentVariable(name);
+            Environment.SetEnvironmentVariable(name, value);
+            try
+            {
+                return Run(commands);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(name, kept);
+            }
+        }
+
+        /// <summary>
         /// Signs in from the login screen and allows the permissions that the home screen asks for.
         /// </summary>
         protected static string SignIn(string userName, string password)

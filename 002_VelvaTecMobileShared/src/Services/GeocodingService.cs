@@ -26,7 +26,8 @@ namespace VelvaTec.Mobile.Shared.Services
 
         /// <summary>
         /// The first result's street, city, state, zip and formatted address; null when Google finds
-        /// nothing, refuses, or cannot be reached.
+        /// nothing. Throws when Google refuses or cannot be reached, so that a caller can tell a
+        /// failure from a place with no address.
         /// </summary>
         public async Task<Address> ReverseGeocodeAsync(string apiKey, double latitude, double longitude)
         {
@@ -49,12 +50,9 @@ namespace VelvaTec.Mobile.Shared.Services
                     if (status == "ZERO_RESULTS")
                     {
                         _logger?.Info(message, Tag);
+                        return null;
                     }
-                    else
-                    {
-                        _logger?.Error(message, Tag);
-                    }
-                    return null;
+                    throw new HttpRequestException(message);
                 }
                 string Part(string type, string name = "long_name") => (string)first["address_components"]?
                     .FirstOrDefault(c => c["types"]?.Any(t => (string)t == type) == true)?[name];
@@ -70,7 +68,7 @@ namespace VelvaTec.Mobile.Shared.Services
             catch (Exception ex)
             {
                 _logger?.Error("Reverse geocoding failed: " + ex.Message, ex, Tag);
-                return null;
+                throw;
             }
         }
     }

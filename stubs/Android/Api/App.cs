@@ -75,6 +75,19 @@ public class Activity : Context
 
     public T FindViewById<T>(int id) where T : View => _window?.FindViewById<T>(id);
 
+    /// <summary>Runs the action at once on the UI thread; from another thread, posts it there.</summary>
+    public void RunOnUiThread(Action action)
+    {
+        if (Device.Ui.IsCurrent)
+        {
+            action();
+        }
+        else
+        {
+            Device.Post(action);
+        }
+    }
+
     /// <summary>Takes the activity off the stack after the current UI work.</summary>
     public void Finish() => Device.Finish(this);
 

@@ -150,6 +150,11 @@ namespace Android.Content.Res
         public long StartOffset => 0;
 
         public long Length { get; } = new FileInfo(path).Length;
+
+        /// <summary>The player keeps its own copy of the data; nothing to free here.</summary>
+        public void Close()
+        {
+        }
     }
 
     public class ColorStateList(Color color)

@@ -10,6 +10,8 @@ namespace Java.Lang
     public class SecurityException(string message) : Throwable(message);
 
     public class IllegalArgumentException(string message) : Throwable(message);
+
+    public class IllegalStateException(string message) : Throwable(message);
 }
 
 namespace Java.IO

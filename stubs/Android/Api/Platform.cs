@@ -130,6 +130,7 @@ namespace Android.Media
         private readonly object _lock = new object();
         private string _source;
         private bool _started;
+        private bool _released;
 
         public bool Looping { get; set; }
 
@@ -157,15 +158,32 @@ namespace Android.Media
             }
         }
 
-        /// <summary>Stops a started player; nothing for one never started.</summary>
+        /// <summary>Stops a started player; nothing for one never started; throws once released.</summary>
         public void Stop()
         {
             lock (_lock)
             {
+                if (_released)
+                {
+                    throw new Java.Lang.IllegalStateException("stop() called on a released MediaPlayer");
+                }
                 if (_started)
                 {
                     _started = false;
                     Device.Record("alarm stopped", _source);
+                }
+            }
+        }
+
+        /// <summary>Stops the player if started and frees it; again, it does nothing.</summary>
+        public void Release()
+        {
+            lock (_lock)
+            {
+                if (!_released)
+                {
+                    Stop();
+                    _released = true;
                 }
             }
         }

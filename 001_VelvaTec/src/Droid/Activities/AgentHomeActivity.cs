@@ -61,8 +61,7 @@ namespace VelvaTec.Droid.Activities
         private object _locationLock = new object();
         private Task<Address> _locationTask;
         /// <summary>
-        /// Replaced by a new player on each capture; OnLongClick stops whichever instance the field
-        /// holds at that moment.
+        /// Released and replaced by a new player on each capture; OnLongClick stops the current one.
         /// </summary>
         private MediaPlayer player = new MediaPlayer();
         private IAgentService _agentService;
@@ -193,9 +192,9 @@ namespace VelvaTec.Droid.Activities
         {
             if (requestCode == _permissionCheckRequestCode)
             {
-                var permissionGranted = true;
-                // One denial among all the results counts as failure; a cancelled request gives an
-                // empty array and counts as granted.
+                var permissionGranted = grantResults.Length > 0;
+                // One denial among all the results counts as failure, and so does a cancelled
+                // request, which gives an empty array.
                 for (var i = 0; i < grantResults.Length; i++)
                 {
                     if (grantResults[i] != Permission.Granted)
@@ -252,18 +251,22 @@ namespace VelvaTec.Droid.Activities
                         try
                         {
                             var fd = Assets.OpenFd("alarm.mp3");
+                            // Releasing the previous player ends its alarm and frees it.
+                            player.Release();
                             player = new MediaPlayer();
+                            var alarm = player;
                             // Looping keeps the alarm going until the timer or a long press stops
                             // it.
                             player.Looping = true;
                             player.SetDataSource(fd.FileDescriptor, fd.StartOffset, fd.Length);
+                            fd.Close();
                             player.SetVolume(100, 100);
 
                             player.Prepare();
 
                             player.Start();
-                            // System.Timers.Timer fires on a pool thread, so the player is stopped
-                            // from there rather than from the UI thread.
+                            // System.Timers.Timer fires on a pool thread, so the stop is posted to
+                            // the UI thread, where the player is replaced.
                             var timer = new Timer();
                             var seconds = 0;
                             timer.Interval = 1000;
@@ -272,10 +275,17 @@ namespace VelvaTec.Droid.Activities
                             {
                                 seconds++;
                                 // Eight one-second ticks give about 8 seconds of alarm before it
-                                // stops by itself.
+                                // stops by itself; an alarm that a newer capture released is left
+                                // alone.
                                 if (seconds >= 8)
                                 {
-                                    player.Stop();
+                                    RunOnUiThread(() =>
+                                    {
+                                        if (alarm == player)
+                                        {
+                                            alarm.Stop();
+                                        }
+                                    });
                                     timer.Stop();
                                 }
                             };
@@ -299,20 +309,23 @@ namespace VelvaTec.Droid.Activities
                         if (CurrentLocation != null)
                         {
                             // Geocoding runs on a pool thread and blocks on .Result there, so the
-                            // UI thread stays free while the request is awaited.
+                            // UI thread stays free while the request is awaited. It reads one fix,
+                            // taken here, as location updates replace CurrentLocation meanwhile.
+                            var fix = CurrentLocation;
                             _locationTask = Task.Factory.StartNew<Address>(() =>
                             {
                                 var geocodingServiceLocal = new GeocodingService(AndroidLogger.Create("GeocodingService"));
                                 try
                                 {
                                     return geocodingServiceLocal.ReverseGeocodeAsync(GetString(Resource.String.Google_API_Key),
-                                        CurrentLocation.Latitude, CurrentLocation.Longitude).Result;
+                                        fix.Latitude, fix.Longitude).Result;
                                 }
                                 catch (Exception ex)
                                 {
-                                    // Any geocoding failure turns into a null address, which leads
-                                    // to the "Undefined Address" toast.
-                                    return null;
+                                    // When geocoding fails (network, quota), the text carries the
+                                    // coordinates instead; only a place with no address gives null
+                                    // and the "Undefined Address" toast.
+                                    return new Address { FormattedAddress = FormattableString.Invariant($"{fix.Latitude}, {fix.Longitude}") };
                                 }
                             });
 
@@ -385,9 +398,9 @@ namespace VelvaTec.Droid.Activities
                                 // The SMS app only opens prefilled; the user still has to press
                                 // send.
                                 StartActivity(smsIntent);
-                                // This blocks the UI thread for 10 seconds so the flashlight stays
-                                // on before it is turned off.
-                                System.Threading.Thread.Sleep(10000);
+                                // The flashlight stays on for 10 seconds before it is turned off;
+                                // the UI thread stays free meanwhile.
+                                await Task.Delay(10000);
                                 try
                                 {
                                     if (int.Parse(Build.VERSION.Sdk) >= 23)
@@ -499,6 +512,7 @@ namespace VelvaTec.Droid.Activities
         private async Task CheckInAsync()
         {
             var location = CurrentLocation;
+            ProgressDialog progress = null;
             try
             {
                 if (location == null)
@@ -511,7 +525,7 @@ namespace VelvaTec.Droid.Activities
 
                 if (location != null)
                 {
-                    var progress = DialogHelper.ProgressDialog(this, null, "Checking in...");
+                    progress = DialogHelper.ProgressDialog(this, null, "Checking in...");
                     var address = await _geocodingService.ReverseGeocodeAsync(GetString(Resource.String.Google_API_Key),
                         location.Latitude, location.Longitude);
 
@@ -551,8 +565,6 @@ namespace VelvaTec.Droid.Activities
                         return;
                     }
 
-                    // The progress dialog is closed on both paths; an exception in between leaves
-                    // it open.
                     progress.Dismiss();
                     Toast.MakeText(this, "Location unavailable for address", ToastLength.Long).Show();
                     return;
@@ -560,11 +572,16 @@ namespace VelvaTec.Droid.Activities
 
                 Toast.MakeText(this, "Location unavailable", ToastLength.Long).Show();
             }
-            catch (Exception)
+            catch (Java.Lang.SecurityException)
             {
                 DialogHelper.AlertDialog(this, "Permission Error",
                     "You need to grant permission to use location from App Settings in order to use this feature",
                     null, "Close", null, null);
+            }
+            catch (Exception ex)
+            {
+                progress?.Dismiss();
+                DialogHelper.AlertDialog(this, "Error", ex.Message, null, "Close", null, null);
             }
         }
 

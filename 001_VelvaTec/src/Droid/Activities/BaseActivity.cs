@@ -312,14 +312,16 @@ namespace VelvaTec.Droid.Activities
             }
 
             // Starts geocoding in the background and leaves the task in _locationTask without
-            // waiting for it.
+            // waiting for it. The task reads one fix, taken here, as location updates replace
+            // CurrentLocation meanwhile.
+            var fix = CurrentLocation;
             _locationTask = Task.Factory.StartNew<Address>(() =>
             {
                 var geocodingServiceLocal = new GeocodingService(AndroidLogger.Create("GeocodingService"));
                 try
                 {
                     return geocodingServiceLocal.ReverseGeocodeAsync(GetString(Resource.String.Google_API_Key),
-                        CurrentLocation.Latitude, CurrentLocation.Longitude).Result;
+                        fix.Latitude, fix.Longitude).Result;
                 }
                 catch (Exception ex)
                 {

@@ -154,9 +154,9 @@ namespace VelvaTec.Droid.Activities
             // InitialPermissionsChecked flag is set only when every permission is granted.
             if (requestCode == _permissionCheckRequestCode)
             {
-                bool isPermitted = true;
+                bool isPermitted = grantResults.Length > 0;
                 // An empty grantResults, which happens when the request is interrupted, counts as
-                // granted.
+                // a denial.
                 for (int i = 0; i < grantResults.Length; i++)
                 {
                     if (grantResults[i] != Permission.Granted)
@@ -206,10 +206,14 @@ namespace VelvaTec.Droid.Activities
                         {
                             var afd = Assets.OpenFd("alarm.mp3");
                             // A new player is made for each photo and replaces the field, so
-                            // OnLongClick only stops the latest alarm.
+                            // OnLongClick only stops the latest alarm; releasing the previous one
+                            // ends its alarm and frees it.
+                            player.Release();
                             player = new MediaPlayer();
+                            var alarm = player;
                             player.Looping = true;
                             player.SetDataSource(afd.FileDescriptor, afd.StartOffset, afd.Length);               // sets the song to be played
+                            afd.Close();
                             // MediaPlayer volumes range from 0.0 to 1.0, so 100 gives full volume.
                             player.SetVolume(100, 100);        // sets the volume to full
                             player.Prepare();                           // prepares the song for playback
@@ -222,15 +226,21 @@ namespace VelvaTec.Droid.Activities
 
                             // Elapsed fires on a pool thread every 1000 ms; after the eighth tick
                             // the alarm stops, about 8 seconds after it starts, since Looping
-                            // would otherwise play it forever. The closure captures the field, so
-                            // a newer player made within those 8 seconds is stopped in place of
-                            // this one.
+                            // would otherwise play it forever. The stop is posted to the UI thread,
+                            // where the player is replaced, and leaves an alarm that a newer photo
+                            // released alone.
                             timer.Elapsed += (object sender, System.Timers.ElapsedEventArgs args) =>
                             {
                                 seconds += 1;
                                 if (seconds >= 8)
                                 {
-                                    player.Stop();
+                                    RunOnUiThread(() =>
+                                    {
+                                        if (alarm == player)
+                                        {
+                                            alarm.Stop();
+                                        }
+                                    });
                                     timer.Stop();
                                 }
                             };
@@ -253,19 +263,23 @@ namespace VelvaTec.Droid.Activities
                         // With no current location nothing is sent and no message is shown.
                         if (CurrentLocation != null)
                         {
+                            // One fix, taken here, as location updates replace CurrentLocation
+                            // while the task runs.
+                            Location fix = CurrentLocation;
                             _locationTask = Task<Address>.Factory.StartNew(() =>
                             {
                                 GeocodingService service = new GeocodingService(AndroidLogger.Create(nameof(GeocodingService)));
                                 try
                                 {
-                                    // Runs on a pool thread and blocks on .Result, so any failure,
-                                    // including a null CurrentLocation read at this point, returns
-                                    // null and ends in the "Undefined Address" toast.
-                                    return service.ReverseGeocodeAsync(this.GetString(Resource.String.Google_API_Key), CurrentLocation.Latitude, CurrentLocation.Longitude).Result;
+                                    // Runs on a pool thread and blocks on .Result. A place with no
+                                    // address gives null and the "Undefined Address" toast.
+                                    return service.ReverseGeocodeAsync(this.GetString(Resource.String.Google_API_Key), fix.Latitude, fix.Longitude).Result;
                                 }
                                 catch (Exception)
                                 {
-                                    return null;
+                                    // When geocoding fails (network, quota), the text carries the
+                                    // coordinates instead.
+                                    return new Address { FormattedAddress = FormattableString.Invariant($"{fix.Latitude}, {fix.Longitude}") };
                                 }
                             });
 
@@ -342,8 +356,8 @@ namespace VelvaTec.Droid.Activities
                                 // The flashlight is turned on before the messaging app opens, so
                                 // it stays lit while the user sends.
                                 StartActivity(smsIntent);
-                                //Pause so that you have time to attach
-                                Thread.Sleep(10000);
+                                //Pause so that you have time to attach; the UI thread stays free
+                                await Task.Delay(10000);
 
 
                                 try
@@ -446,6 +460,7 @@ namespace VelvaTec.Droid.Activities
         private async Task CheckInAsync()
         {
             Location location = CurrentLocation;
+            ProgressDialog progress = null;
             try
             {
                 // Falls back to the last GPS fix. Without the location permission this throws, and
@@ -460,7 +475,7 @@ namespace VelvaTec.Droid.Activities
                 // to the server.
                 if (location != null)
                 {
-                    ProgressDialog progress = DialogHelper.ProgressDialog(this, message: "Checking in...");
+                    progress = DialogHelper.ProgressDialog(this, message: "Checking in...");
                     Address address = await _geocodingService.ReverseGeocodeAsync(this.GetString(Resource.String.Google_API_Key),
                         location.Latitude, location.Longitude);
 
@@ -481,9 +496,6 @@ namespace VelvaTec.Droid.Activities
                         checkInModel.State = address.State;
                         checkInModel.Zip = address.Zip;
                         var response = await _clientService.CheckInAsync(checkInModel);
-                        // The progress dialog is dismissed in the success path and in the
-                        // no-address path, but an exception thrown after it appears leaves it on
-                        // screen.
                         progress.Dismiss();
 
                         if (response.Error)
@@ -511,11 +523,14 @@ namespace VelvaTec.Droid.Activities
                     Toast.MakeText(this, "Location unavailable", ToastLength.Long).Show();
                 }
             }
-            catch (Exception)
+            catch (Java.Lang.SecurityException)
             {
-                // Every exception here, not only a permission failure, shows this permission
-                // message.
                 DialogHelper.AlertDialog(this, "Permission Error", "You need to grant permission to use location from App Settings in order to use this feature", null, "Close");
+            }
+            catch (Exception e)
+            {
+                progress?.Dismiss();
+                DialogHelper.AlertDialog(this, "Error", e.Message, null, "Close");
             }
         }
 

@@ -45,15 +45,14 @@ namespace VelvaTec.Droid.Activities
                 {
                     usernameLayout.Error = null;
                     passwordLayout.Error = null;
-                    // Both checks run, so a login holding both an agent and a client starts both
-                    // home activities.
+                    // A login holding both an agent and a client opens the agent's home, whose
+                    // layout BaseActivity picks first.
                     if (loginResponse.UserLogin.Agent != null)
                     {
                         StartActivity(new Intent(this, typeof(AgentHomeActivity)));
                         Finish();
                     }
-
-                    if (loginResponse.UserLogin.Client != null)
+                    else if (loginResponse.UserLogin.Client != null)
                     {
                         StartActivity(new Intent(this, typeof(ClientHomeActivity)));
                         Finish();
