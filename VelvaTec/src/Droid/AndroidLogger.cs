@@ -116,9 +116,8 @@ namespace VelvaTec.Droid
             // Frame 0 is this method and frame 1 the logging method, so frame 2 is the caller,
             // assuming neither frame was inlined.
             var method = stackTrace.GetFrame(2).GetMethod();
-            // Only the method name is recorded, not its class, despite the variable name.
-            var _className = method.Name;
-            log.Properties["Method"] = _className;
+            // Only the method name is recorded, not its class.
+            log.Properties["Method"] = method.Name;
         }
     }
 }
