@@ -21,8 +21,10 @@ namespace Android.Views
     {
         private IOnLongClickListener _longClick;
 
-        /// <summary>-1 (NO_ID) unless the layout gives one.</summary>
-        public int Id { get; set; } = -1;
+        public const int NoId = -1;
+
+        /// <summary>NoId unless the layout gives one.</summary>
+        public int Id { get; set; } = NoId;
 
         public ViewStates Visibility { get; set; }
 

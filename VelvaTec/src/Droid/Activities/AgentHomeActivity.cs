@@ -105,7 +105,7 @@ namespace VelvaTec.Droid.Activities
         public bool OnNavigationItemSelected(IMenuItem item)
         {
             var selectedId = item.ItemId;
-            var drawer = (DrawerLayout) FindViewById(Resource.Id.drawer_layout);
+            var drawer = FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
             // Choosing the entry already shown only closes the drawer, so no duplicate fragment
             // lands on the back stack.
             if (selectedId == CurrentNavigationId)
@@ -134,7 +134,7 @@ namespace VelvaTec.Droid.Activities
                 // this method has already returned.
                 DialogHelper.AlertDialog(this,
                     "Check In",
-                    $"Do you want to check in?",
+                    "Do you want to check in?",
                     null,
                     "Yes",
                     async () => { await CheckInAsync(); },
@@ -147,7 +147,7 @@ namespace VelvaTec.Droid.Activities
             {
                 DialogHelper.AlertDialog(this,
                     "Check Out",
-                    $"Do you want to check out?",
+                    "Do you want to check out?",
                     null,
                     "Yes",
                     async () => { await CheckOutAsync(); },
@@ -232,8 +232,7 @@ namespace VelvaTec.Droid.Activities
                     Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
                     Uri contentUri;
 
-                    var androidOS = int.Parse(Build.VERSION.Sdk);
-                    if (androidOS >= 24)
+                    if (int.Parse(Build.VERSION.Sdk) >= 24)
                     {
                         contentUri = FileProvider.GetUriForFile(ApplicationContext, GetString(Resource.String.package_name), App._file);
                     }
@@ -320,7 +319,7 @@ namespace VelvaTec.Droid.Activities
                                     return geocodingServiceLocal.ReverseGeocodeAsync(GetString(Resource.String.Google_API_Key),
                                         fix.Latitude, fix.Longitude).Result;
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                     // When geocoding fails (network, quota), the text carries the
                                     // coordinates instead; only a place with no address gives null
@@ -332,12 +331,6 @@ namespace VelvaTec.Droid.Activities
                             var address = await _locationTask;
                             if (address != null)
                             {
-                                var street = address.Address1;
-                                var city = address.City;
-                                var state = address.State;
-                                var zip = address.Zip;
-
-                                var emergencyService = new EmergencyService();
                                 var fullAddress = address.FormattedAddress;
 
                                 var ecList = Cache.Instance.Contacts;
@@ -352,7 +345,7 @@ namespace VelvaTec.Droid.Activities
                                 {
                                     // Contacts with an empty number are skipped; a null
                                     // PhoneNumber would throw here and land in the outer catch.
-                                    if (!(ec.PhoneNumber).ToString().Equals(""))
+                                    if (!ec.PhoneNumber.Equals(""))
                                     {
                                         numbers += ec.PhoneNumber + ";";
                                     }
@@ -379,17 +372,17 @@ namespace VelvaTec.Droid.Activities
                                         await Flashlight.TurnOnAsync();
                                     }
                                 }
-                                catch (FeatureNotSupportedException fe)
+                                catch (FeatureNotSupportedException)
                                 {
                                     DialogHelper.AlertDialog(this, "Error", "A problem occurred with your flashlight. Please try again",
                                         null, "Close", null, null);
                                 }
-                                catch (PermissionException fe)
+                                catch (PermissionException)
                                 {
                                     DialogHelper.AlertDialog(this, "Error", "A problem occurred with your flashlight. Please try again",
                                         null, "Close", null, null);
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                     DialogHelper.AlertDialog(this, "Error", "A problem occurred with your flashlight. Please try again",
                                         null, "Close", null, null);
@@ -412,17 +405,17 @@ namespace VelvaTec.Droid.Activities
                                         await Flashlight.TurnOffAsync();
                                     }
                                 }
-                                catch (FeatureNotSupportedException fe)
+                                catch (FeatureNotSupportedException)
                                 {
                                     DialogHelper.AlertDialog(this, "Error", "A problem occurred with your flashlight. Please try again",
                                         null, "Close", null, null);
                                 }
-                                catch (PermissionException fe)
+                                catch (PermissionException)
                                 {
                                     DialogHelper.AlertDialog(this, "Error", "A problem occurred with your flashlight. Please try again",
                                         null, "Close", null, null);
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                     DialogHelper.AlertDialog(this, "Error", "A problem occurred with your flashlight. Please try again",
                                         null, "Close", null, null);
@@ -436,7 +429,7 @@ namespace VelvaTec.Droid.Activities
                     }
                     catch (Exception ex)
                     {
-                        DialogHelper.AlertDialog(this, "Error", ex.Message.ToString(),
+                        DialogHelper.AlertDialog(this, "Error", ex.Message,
                             null, "Close", null, null);
                     }
 

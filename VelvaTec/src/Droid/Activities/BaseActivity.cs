@@ -125,7 +125,7 @@ namespace VelvaTec.Droid.Activities
 
         public override void OnBackPressed()
         {
-            var drawer = (DrawerLayout) FindViewById(Resource.Id.drawer_layout);
+            var drawer = FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
             if (drawer.IsDrawerOpen(GravityCompat.Start))
             {
                 drawer.CloseDrawer(GravityCompat.Start);
@@ -165,7 +165,6 @@ namespace VelvaTec.Droid.Activities
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            var id = item.ItemId;
             if (item.ItemId == Android.Resource.Id.Home && SupportFragmentManager.BackStackEntryCount > 0)
             {
                 OnBackPressed();
@@ -263,7 +262,7 @@ namespace VelvaTec.Droid.Activities
 
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Toast.MakeText(this, "Permission Error", ToastLength.Long).Show();
             }
@@ -292,8 +291,8 @@ namespace VelvaTec.Droid.Activities
 
         public void OnClick(View v)
         {
-            // The toolbar navigation view has no id (-1), so only that click pops the back stack.
-            if (v.Id == -1 && SupportFragmentManager.BackStackEntryCount > 0)
+            // The toolbar navigation view has no id, so only that click pops the back stack.
+            if (v.Id == View.NoId && SupportFragmentManager.BackStackEntryCount > 0)
             {
                 OnBackPressed();
             }
@@ -323,7 +322,7 @@ namespace VelvaTec.Droid.Activities
                     return geocodingServiceLocal.ReverseGeocodeAsync(GetString(Resource.String.Google_API_Key),
                         fix.Latitude, fix.Longitude).Result;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     return null;
                 }

@@ -20,7 +20,6 @@ using VelvaTec.Droid.Fragments;
 using VelvaTec.Mobile.Shared.Services;
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Address = VelvaTec.Domain.Models.GoogleGeocodingResponse.Address;
@@ -84,7 +83,7 @@ namespace VelvaTec.Droid.Activities
         public bool OnNavigationItemSelected(IMenuItem item)
         {
             int id = item.ItemId;
-            var drawer = (DrawerLayout)FindViewById(Resource.Id.drawer_layout);
+            var drawer = FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
 
             // Tapping the current item only closes the drawer, so the same fragment is not stacked
             // again.
@@ -185,7 +184,7 @@ namespace VelvaTec.Droid.Activities
             {
                 if (resultCode == Result.Ok)
                 {
-                    Intent mediaScanIntent = new Intent("android.intent.action.MEDIA_SCANNER_SCAN_FILE");
+                    Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
                     Android.Net.Uri contentUri;
                     if (int.Parse(Build.VERSION.Sdk) >= 24)
                     {
@@ -291,18 +290,11 @@ namespace VelvaTec.Droid.Activities
 
                             if (address != null)
                             {
-
-                                String address1 = address.Address1;
-                                String city = address.City;
-                                String state = address.State;
-                                String zip = address.Zip;
-
-                                EmergencyService emergencyService = new EmergencyService();
                                 string location = address.FormattedAddress;
                                 List<EmergencyContactDTO> emergencyContactDTOs = Cache.Instance.Contacts;
                                 string body = "HELP!!! I am in danger. Please call 911 with my location - " + location + ". " +
                                     Cache.Instance.Client.FirstName + " " + Cache.Instance.Client.LastName;
-                                string temp = "";
+                                string numbers = "";
                                 // Builds a semicolon-separated recipient list, e.g. two numbers
                                 // 5551234 and 5556789 give "5551234;5556789;".
                                 // Cache.Instance.Contacts must be non-null and each PhoneNumber
@@ -310,18 +302,18 @@ namespace VelvaTec.Droid.Activities
                                 // sent.
                                 foreach (EmergencyContactDTO emergencyContactDTO in emergencyContactDTOs)
                                 {
-                                    if (!(emergencyContactDTO.PhoneNumber.ToString()).Equals(""))
+                                    if (!emergencyContactDTO.PhoneNumber.Equals(""))
                                     {
-                                        temp = temp + emergencyContactDTO.PhoneNumber + ";";
+                                        numbers = numbers + emergencyContactDTO.PhoneNumber + ";";
                                     }
                                 }
                                 // The same number list goes into both the smsto: URI and the
                                 // "address" extra, since ActionSend with an image may take the
                                 // recipients from either, depending on the messaging app.
-                                Android.Net.Uri uri = Android.Net.Uri.Parse("smsto:" + temp);
+                                Android.Net.Uri uri = Android.Net.Uri.Parse("smsto:" + numbers);
                                 Intent smsIntent = new Intent(Intent.ActionSend, uri);
                                 smsIntent.SetType("image/png");
-                                smsIntent.PutExtra("address", temp);
+                                smsIntent.PutExtra("address", numbers);
                                 smsIntent.PutExtra("sms_body", body);
                                 // The photo is always shared through the FileProvider, even below
                                 // API 24, unlike the scan intent above, so the provider authority
@@ -398,7 +390,7 @@ namespace VelvaTec.Droid.Activities
                     {
                         // Any failure in the geocode or message step shows the stack trace as the
                         // dialog text.
-                        DialogHelper.AlertDialog(this, "Error", e.StackTrace.ToString(), null, "Close");
+                        DialogHelper.AlertDialog(this, "Error", e.StackTrace, null, "Close");
                     }
                 }
             }
